@@ -1,6 +1,6 @@
 // The host's part, as BepInEx and the game would do it: loads the plug-in through the stand-in
 // chainloader, builds a small level in the stand-in game, lets the player hurt two enemies and
-// prints what the screen shows at a few moments. The settings are in BepInEx/config.
+// the boss, and prints what the screen shows at a few moments. The settings are in BepInEx/config.
 using System;
 using System.IO;
 using BepInEx.Bootstrap;

@@ -15,18 +15,13 @@ namespace BepInEx
     [AttributeUsage(AttributeTargets.Class)]
     public sealed class BepInPlugin : Attribute
     {
-        public BepInPlugin(string GUID, string Name, string Version) { this.GUID = GUID; this.Name = Name; this.Version = Version; }
+        public BepInPlugin(string GUID, string Name, string Version) { this.GUID = GUID; this.Name = Name; }
 
         public string GUID { get; }
         public string Name { get; }
-        public string Version { get; }
     }
 
-    public sealed class PluginInfo
-    {
-        public BepInPlugin Metadata { get; internal set; }
-        public BaseUnityPlugin Instance { get; internal set; }
-    }
+    public sealed class PluginInfo { }
 
     public static class Paths
     {
@@ -62,9 +57,8 @@ namespace BepInEx.Bootstrap
             foreach (Type type in Assembly.LoadFrom(assemblyPath).GetTypes()
                 .Where(t => typeof(BaseUnityPlugin).IsAssignableFrom(t) && t.GetCustomAttribute<BepInPlugin>() != null))
             {
-                var plugin = (BaseUnityPlugin)host.AddComponent(type);
-                BepInPlugin metadata = type.GetCustomAttribute<BepInPlugin>();
-                PluginInfos[metadata.GUID] = new PluginInfo { Metadata = metadata, Instance = plugin };
+                host.AddComponent(type);
+                PluginInfos[type.GetCustomAttribute<BepInPlugin>().GUID] = new PluginInfo();
             }
             return host;
         }
@@ -122,11 +116,10 @@ namespace BepInEx.Logging
 
     public sealed class LogEventArgs : EventArgs
     {
-        public LogEventArgs(object data, LogLevel level, ManualLogSource source) { Data = data; Level = level; Source = source; }
+        public LogEventArgs(object data, LogLevel level) { Data = data; Level = level; }
 
         public object Data { get; }
         public LogLevel Level { get; }
-        public ManualLogSource Source { get; }
     }
 
     public sealed class ManualLogSource
@@ -143,7 +136,7 @@ namespace BepInEx.Logging
         private void Log(LogLevel level, object data)
         {
             Console.WriteLine($"[{level,-7}:{SourceName,10}] {data}");
-            LogEvent?.Invoke(this, new LogEventArgs(data, level, this));
+            LogEvent?.Invoke(this, new LogEventArgs(data, level));
         }
     }
 }

@@ -12,7 +12,7 @@ using UnityEngine;
 namespace PerfectRandom.Sulfur.Core
 {
     public enum GameState { MAINMENU, RUNNING, PAUSED }
-    public enum LockStatePadlock { UiScreen, AbilityWheel, Cutscene }
+    public enum LockStatePadlock { UiScreen, AbilityWheel }
 
     public static class SulfurConstants
     {

@@ -174,7 +174,6 @@ namespace UnityEngine
         public Vector3 position { get; set; }
         public Vector3 localScale { get; set; } = Vector3.one;
         public Vector3 localEulerAngles { get; set; }
-        public Vector3 eulerAngles { get => localEulerAngles; set => localEulerAngles = value; }
 
         // Turned by yaw (y) then pitch (x), as Unity's Euler angles are.
         public Vector3 forward
@@ -359,13 +358,12 @@ namespace UnityEngine
 
     public sealed class Sprite : Object
     {
-        public Texture2D texture { get; private set; }
         public Rect rect { get; private set; }
 
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit = 100f,
             uint extrude = 0, SpriteMeshType meshType = SpriteMeshType.Tight)
         {
-            return new Sprite { texture = texture, rect = rect };
+            return new Sprite { rect = rect };
         }
     }
 
