@@ -10,8 +10,8 @@ using PerfectRandom.Sulfur.Core.Units;
 using UnityEngine;
 using Xunit;
 
-/// <summary>One test a job of the plug-in, each through the host and a running level.</summary>
-public class JobTests : Level
+/// <summary>Tests of the plug-in, each through the host and a running level.</summary>
+public class HealthBarTests : Level
 {
     [Fact]
     public void StartPatchesAndCreatesTheManagerAndUnloadingUndoesIt()
